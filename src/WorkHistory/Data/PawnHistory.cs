@@ -8,7 +8,6 @@
  * AggregateLifetime adds the folded totals to the runs still held. ExposeData saves runs with
  * category keys and job def names and turns them back into indices on load.
  */
-using System;
 using System.Collections.Generic;
 using RimWorld;
 using UnityEngine;

@@ -8,7 +8,6 @@
  */
 using System.Collections.Generic;
 using RimWorld;
-using UnityEngine;
 using Verse;
 
 namespace WorkHistory.Data

@@ -13,7 +13,6 @@ using RimWorld;
 using UnityEngine;
 using Verse;
 using Verse.AI;
-using Verse.Sound;
 using WorkHistory.Data;
 using WorkHistory.UI;
 
