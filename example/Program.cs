@@ -10,7 +10,6 @@ using RimWorld;
 using UnityEngine;
 using Verse;
 using Verse.AI;
-using WorkHistory;
 using WorkHistory.Data;
 
 namespace WorkHistory.Example

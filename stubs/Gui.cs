@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using RimWorld;
 using UnityEngine;
 using Verse;
 

@@ -12,7 +12,6 @@ using RimWorld;
 using UnityEngine;
 using Verse;
 using Verse.AI;
-using WorkHistory;
 using WorkHistory.Data;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]

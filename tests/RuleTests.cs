@@ -6,7 +6,6 @@
 using System.Linq;
 using RimWorld;
 using Verse;
-using Verse.AI;
 using WorkHistory.Data;
 using Xunit;
 using static WorkHistory.Tests.Host;
