@@ -35,7 +35,7 @@ namespace WorkHistory
 
         public override string SettingsCategory() => "Work History";
 
-        public override void DoSettingsWindowContents(UnityEngine.Rect inRect)
+        public override void DoSettingsWindowContents(Rect inRect)
         {
             Settings.DoWindowContents(inRect);
         }
@@ -88,7 +88,7 @@ namespace WorkHistory
             Scribe_Values.Look(ref trackTravel,   "trackTravel",   true);
         }
 
-        public void DoWindowContents(UnityEngine.Rect inRect)
+        public void DoWindowContents(Rect inRect)
         {
             var list = new Listing_Standard();
             list.Begin(inRect);
