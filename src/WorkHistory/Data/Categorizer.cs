@@ -238,7 +238,7 @@ namespace WorkHistory.Data
             // The low 16 bits of the string hash are scaled to a hue from 0 to 1; for example, low
             // bits of 0x8000 give a hue of about 0.5. Two work types can end up with nearly the
             // same hue.
-            float hue = ((hash & 0xFFFF) / 65535f);
+            float hue = (hash & 0xFFFF) / 65535f;
             return Color.HSVToRGB(hue, 0.55f, 0.85f);
         }
     }
