@@ -299,11 +299,11 @@ namespace WorkHistory.UI
         private static string FormatDuration(long ticks)
         {
             // Compact human-readable: hours for sub-day, days for >= 1 day.
-            if (ticks >= 60000L)
+            if (ticks >= GenDate.TicksPerDay)
             {
                 // 60000 ticks make one game day: 150000 shows "2.5d", and 720000 shows "12d" with
                 // no decimal.
-                float days = ticks / 60000f;
+                float days = (float)ticks / GenDate.TicksPerDay;
                 return days >= 10f ? $"{days:0}d" : $"{days:0.0}d";
             }
             // 2500 ticks = 1h game time at normal speed; real-time equivalent = 2500/60 = ~42s.
@@ -313,7 +313,7 @@ namespace WorkHistory.UI
             // "1.0d".
             if (hours >= 1f) return $"{hours:0.0}h";
             // Less than an hour: show minutes (1m..59m).
-            float mins = (ticks / 2500f) * 60f;
+            float mins = hours * 60f;
             return $"{mins:0}m";
         }
 
