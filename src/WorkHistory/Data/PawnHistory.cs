@@ -70,7 +70,7 @@ namespace WorkHistory.Data
         public IReadOnlyList<WorkRun> Runs => _runs;
         public IReadOnlyDictionary<string, long> LifetimeTicks => _lifetimeTicks;
         public bool HasOpenRun => _hasCurrent;
-        public WorkRun? OpenRun => _hasCurrent ? (WorkRun?)_current : null;
+        public WorkRun? OpenRun => _hasCurrent ? _current : null;
 
         // Saveload scratch
         private List<string> _scribeKeys;
@@ -186,13 +186,12 @@ namespace WorkHistory.Data
         }
 
         /// <summary>
-        /// Adds the durations of _runs from start up to the second argument, which is an end index
-        /// rather than a count, to the lifetime totals by category key. Runs with zero or negative
-        /// duration are skipped.
+        /// Adds the durations of _runs from start up to, but not including, endExclusive to the
+        /// lifetime totals by category key. Runs with zero or negative duration are skipped.
         /// </summary>
-        private void AccumulateLifetimeForRange(int start, int countExclusiveEnd)
+        private void AccumulateLifetimeForRange(int start, int endExclusive)
         {
-            for (int i = start; i < countExclusiveEnd; i++)
+            for (int i = start; i < endExclusive; i++)
             {
                 WorkRun r = _runs[i];
                 int dur = r.tickEnd - r.tickStart;
